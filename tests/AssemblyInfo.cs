@@ -1,0 +1,4 @@
+using Xunit;
+
+// The tests share singletons, the device stand-in and WinForms state.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
