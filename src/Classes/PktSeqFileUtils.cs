@@ -70,7 +70,7 @@ namespace P3Tools2.Classes
                     if (data.Length >= Pkt.PktHdr.Length)
                     {
                         Pkt pkt = new Pkt(data);
-                        if (pkt.ValidationState == ValidationState.Valid)
+                        if (pkt.ValidationState == ValidationState.OK)
                         {
                             switch (pkt.PacketType)
                             {
@@ -101,7 +101,7 @@ namespace P3Tools2.Classes
                 List<Pkt> pkts = MidiUtilities.Classes.SysExUtils.SplitBytesIntoPkts(contents);
                 foreach (Pkt pkt in pkts)
                 {
-                    if (pkt.ValidationState == ValidationState.Valid)
+                    if (pkt.ValidationState == ValidationState.OK)
                     {
                         switch (pkt.PacketType)
                         {

@@ -1,6 +1,5 @@
 namespace P3Tools2.Controls
 {
-    using DevAge.ComponentModel;
     using SourceGrid;
     using SourceGrid.Cells;
 

@@ -55,7 +55,7 @@ namespace P3Tools2.Controls
             Cell view = null;
             if (Bar != null)
             {
-                P3.V4.Pattern pattern = Pattern;
+                Pattern pattern = Pattern;
                 // When Bar is not null, Pattern and Track are also not null, so neither is checked
                 // again here.
                 if (_BarNum >= pattern.LoopStart && _BarNum <= pattern.LoopEnd)

@@ -169,7 +169,7 @@ namespace P3Tools2.Forms
                 List<Pkt> rxPkts = SysExUtils.SplitBytesIntoPkts(b);
                 foreach (Pkt p in rxPkts)
                 {
-                    if (p.ValidationState == ValidationState.Valid)
+                    if (p.ValidationState == ValidationState.OK)
                     {
                         switch (p.PacketType)
                         {

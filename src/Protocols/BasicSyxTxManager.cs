@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MidiUtilities.DeviceOut;
 using MidiUtilities.Classes;
 using Sanford.Multimedia.Midi;
 using P3.Pkts;
