@@ -24,5 +24,46 @@ namespace P3Tools2.Tests
             Assert.Equal(pkt.Data, back.Data);
             Assert.True(back.Bytes.Skip(1).Take(back.Bytes.Length - 2).All(b => b < 0x80));
         }
+
+        [Fact]
+        public void ABadChecksumOrAShortUnknownPacketIsAnError()
+        {
+            Pkt good = new Pkt(PacketType.Ack);
+            byte[] bytes = good.Bytes;
+            bytes[bytes.Length - 2] ^= 1;
+
+            Pkt badChecksum = new Pkt(bytes);
+            Pkt shortUnknown = new Pkt(new byte[] { 0xF0, 1, 1, 1, 0x10, 0xF7 });
+
+            Assert.Equal(ValidationState.Error, badChecksum.ValidationState);
+            Assert.Equal(ValidationState.Error, shortUnknown.ValidationState);
+            Assert.Equal(PacketType.Unknown, shortUnknown.PacketType);
+        }
+
+        [Fact]
+        public void ARightChecksumWithTheWrongSizeForItsTypeIsNacked()
+        {
+            // An Ack carries any payload; a Bar of an Ack's payload size is Nacked.
+            Pkt ack = new Pkt(PacketType.Ack);
+            byte[] shortBar = ack.Bytes;
+            shortBar[5] = (byte)PacketType.Bar;
+            shortBar[shortBar.Length - 2] = (byte)((shortBar[shortBar.Length - 2] + PacketType.Bar - PacketType.Ack) & 0x7F);
+
+            Assert.Equal(ValidationState.Nacked, new Pkt(shortBar).ValidationState);
+            Assert.Equal(PacketType.Bar, new Pkt(shortBar).PacketType);
+        }
+
+        [Fact]
+        public void GetAltStringGivesTheAttributeTextOrTheName()
+        {
+            Assert.Equal("Failed - Unexpected Packet", AltString.GetAltString(P3Tools2.Protocols.RxCompleteStatus.UnexpectedPacket));
+            Assert.Equal("Nacked", AltString.GetAltString(ValidationState.Nacked));
+        }
+
+        [Fact]
+        public void StringAsBytesReadsOneDumpLine()
+        {
+            Assert.Equal(new byte[] { 0xF0, 0x00, 0x7F, 0xF7 }, ArrayFuncs.StringAsBytes("F0 00 7f F7"));
+        }
     }
 }
