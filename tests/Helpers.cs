@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using MidiUtilities.Classes;
+using P3.Pkts;
+using Sanford.Multimedia.Midi;
+using Utilities;
+
+namespace P3Tools2.Tests
+{
+    internal static class Helpers
+    {
+        public static DeviceDefinition StandIn
+        {
+            get { return new DeviceDefinition(DeviceStandIn.Name, 0, 0); }
+        }
+
+        /// <summary>
+        /// Replies and timers run on this thread's message loop, as in the program.
+        /// </summary>
+        public static void UseWinFormsContext()
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+        }
+
+        /// <summary>
+        /// Runs this thread's messages until the condition holds or the time is up.
+        /// </summary>
+        public static bool PumpUntil(Func<bool> condition, int milliseconds = 20000)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < milliseconds)
+            {
+                Application.DoEvents();
+                Thread.Sleep(2);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// Writes the packets as a .syx file and points the device stand-in's dump at it.
+        /// </summary>
+        public static string SetDeviceDump(IEnumerable<Pkt> pkts)
+        {
+            string path = Path.GetTempFileName();
+            File.Delete(path);
+            foreach (Pkt pkt in pkts)
+            {
+                FileAccessUtils.AppendByteArrayToFile(path, pkt.Bytes);
+            }
+            Environment.SetEnvironmentVariable("P3_DEVICE_DUMP", path);
+            return path;
+        }
+
+        public static byte[][] Bytes(IEnumerable<Pkt> pkts)
+        {
+            List<byte[]> result = new List<byte[]>();
+            foreach (Pkt pkt in pkts)
+            {
+                result.Add(pkt.Bytes);
+            }
+            return result.ToArray();
+        }
+    }
+}
