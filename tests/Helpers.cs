@@ -55,6 +55,32 @@ namespace P3Tools2.Tests
             return path;
         }
 
+        public static void NoDeviceDump()
+        {
+            Environment.SetEnvironmentVariable("P3_DEVICE_DUMP", null);
+        }
+
+        /// <summary>
+        /// A well formed Bar with a right checksum and an Ack's payload size.
+        /// </summary>
+        public static Pkt NackedBar()
+        {
+            byte[] bytes = new Pkt(PacketType.Ack).Bytes;
+            bytes[5] = (byte)PacketType.Bar;
+            bytes[bytes.Length - 2] = (byte)((bytes[bytes.Length - 2] + PacketType.Bar - PacketType.Ack) & 0x7F);
+            return new Pkt(bytes);
+        }
+
+        /// <summary>
+        /// A packet of the type whose checksum is wrong.
+        /// </summary>
+        public static Pkt Broken(PacketType type)
+        {
+            byte[] bytes = new Pkt(type).Bytes;
+            bytes[bytes.Length - 2] ^= 1;
+            return new Pkt(bytes);
+        }
+
         public static byte[][] Bytes(IEnumerable<Pkt> pkts)
         {
             List<byte[]> result = new List<byte[]>();

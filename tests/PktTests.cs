@@ -28,11 +28,7 @@ namespace P3Tools2.Tests
         [Fact]
         public void ABadChecksumOrAShortUnknownPacketIsAnError()
         {
-            Pkt good = new Pkt(PacketType.Ack);
-            byte[] bytes = good.Bytes;
-            bytes[bytes.Length - 2] ^= 1;
-
-            Pkt badChecksum = new Pkt(bytes);
+            Pkt badChecksum = Helpers.Broken(PacketType.Ack);
             Pkt shortUnknown = new Pkt(new byte[] { 0xF0, 1, 1, 1, 0x10, 0xF7 });
 
             Assert.Equal(ValidationState.Error, badChecksum.ValidationState);
@@ -43,14 +39,10 @@ namespace P3Tools2.Tests
         [Fact]
         public void ARightChecksumWithTheWrongSizeForItsTypeIsNacked()
         {
-            // An Ack carries any payload; a Bar of an Ack's payload size is Nacked.
-            Pkt ack = new Pkt(PacketType.Ack);
-            byte[] shortBar = ack.Bytes;
-            shortBar[5] = (byte)PacketType.Bar;
-            shortBar[shortBar.Length - 2] = (byte)((shortBar[shortBar.Length - 2] + PacketType.Bar - PacketType.Ack) & 0x7F);
+            Pkt shortBar = Helpers.NackedBar();
 
-            Assert.Equal(ValidationState.Nacked, new Pkt(shortBar).ValidationState);
-            Assert.Equal(PacketType.Bar, new Pkt(shortBar).PacketType);
+            Assert.Equal(ValidationState.Nacked, shortBar.ValidationState);
+            Assert.Equal(PacketType.Bar, shortBar.PacketType);
         }
 
         [Fact]

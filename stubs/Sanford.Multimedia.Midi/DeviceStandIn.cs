@@ -7,7 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
+using System.Windows.Forms;
 using P3.Pkts;
 
 namespace Sanford.Multimedia.Midi
@@ -16,72 +16,71 @@ namespace Sanford.Multimedia.Midi
     {
         public const string Name = "Device stand-in";
 
-        private static readonly object _Lock = new object();
         private static List<byte[]> _Received = new List<byte[]>();
         private static InputDevice _Input;
         private static List<byte[]> _Dump;
         // -1 while the dump waits for the program's silence
         private static int _DumpIndex;
         private static Timer _Timer;
-        private static int _Generation;
+        private static Action _Pending;
 
         /// <summary>
         /// What the program has sent, oldest first.
         /// </summary>
         public static List<byte[]> Received { get { return _Received; } }
 
+        /// <summary>
+        /// Called on the thread that listens; the stand-in's timer runs on its message loop.
+        /// </summary>
         internal static void Listen(InputDevice input)
         {
-            lock (_Lock)
+            if (_Timer != null)
             {
-                _Input = input;
-                _Dump = null;
-                string path = Environment.GetEnvironmentVariable("P3_DEVICE_DUMP");
-                if (!string.IsNullOrEmpty(path) && File.Exists(path))
-                {
-                    _Dump = SplitPackets(File.ReadAllBytes(path));
-                    _DumpIndex = -1;
-                    Schedule(300, StartDump);
-                }
+                _Timer.Dispose();
+            }
+            _Timer = new Timer();
+            _Timer.Tick += new EventHandler(Timer_Tick);
+            _Input = input;
+            _Dump = null;
+            string path = Environment.GetEnvironmentVariable("P3_DEVICE_DUMP");
+            if (!string.IsNullOrEmpty(path) && File.Exists(path))
+            {
+                _Dump = SplitPackets(File.ReadAllBytes(path));
+                _DumpIndex = -1;
+                Schedule(300, StartDump);
             }
         }
 
         internal static void StopListening(InputDevice input)
         {
-            lock (_Lock)
+            if (_Input == input)
             {
-                if (_Input == input)
-                {
-                    _Input = null;
-                    _Dump = null;
-                    _Generation++;
-                }
+                _Input = null;
+                _Dump = null;
+                _Timer.Stop();
             }
         }
 
         internal static void Receive(byte[] bytes)
         {
-            lock (_Lock)
+            _Received.Add(bytes);
+            PacketType type = new Pkt(bytes).PacketType;
+            if (_Dump != null && _DumpIndex >= 0)
             {
-                _Received.Add(bytes);
-                PacketType type = new Pkt(bytes).PacketType;
-                if (_Dump != null && _DumpIndex >= 0)
+                if (type != PacketType.Retrans && type != PacketType.Nack)
                 {
-                    if (type != PacketType.Retrans && type != PacketType.Nack)
-                    {
-                        _DumpIndex++;
-                    }
-                    Schedule(0, SendDumpPacket);
-                    return;
+                    _DumpIndex++;
                 }
-                if (_Dump != null)
-                {
-                    Schedule(300, StartDump);
-                }
-                if (_Input != null && !IsReply(type))
-                {
-                    _Input.Post(new Pkt(PacketType.WriteAck).Bytes);
-                }
+                Schedule(0, SendDumpPacket);
+                return;
+            }
+            if (_Dump != null)
+            {
+                Schedule(300, StartDump);
+            }
+            if (_Input != null && !IsReply(type))
+            {
+                _Input.Post(new Pkt(PacketType.WriteAck).Bytes);
             }
         }
 
@@ -128,30 +127,24 @@ namespace Sanford.Multimedia.Midi
         }
 
         /// <summary>
-        /// Runs the action after ms on the listening input's context, unless something newer was
-        /// scheduled or the input stopped listening in between.
+        /// Runs the action after ms on the listening thread's message loop, unless something else
+        /// is scheduled or the input stops listening in between.
         /// </summary>
         private static void Schedule(int ms, Action action)
         {
-            int generation = ++_Generation;
-            InputDevice input = _Input;
-            if (_Timer != null)
+            _Timer.Stop();
+            _Pending = action;
+            _Timer.Interval = Math.Max(ms, 1);
+            _Timer.Start();
+        }
+
+        private static void Timer_Tick(object sender, EventArgs e)
+        {
+            _Timer.Stop();
+            if (_Input != null && _Dump != null)
             {
-                _Timer.Dispose();
+                _Pending();
             }
-            _Timer = new Timer(delegate
-            {
-                input.Context.Post(delegate
-                {
-                    lock (_Lock)
-                    {
-                        if (generation == _Generation && _Input == input && _Dump != null)
-                        {
-                            action();
-                        }
-                    }
-                }, null);
-            }, null, ms, Timeout.Infinite);
         }
 
         private static List<byte[]> SplitPackets(byte[] bytes)
