@@ -75,5 +75,22 @@ namespace P3Tools2.Tests
                 Assert.Equal("B1: 3", form.bankStatus1.Controls[0].Text);
             }
         }
+
+        [Fact]
+        public void RestoringACursorBringsBackTheOneBeforeItAndDropsLaterOnes()
+        {
+            using (Form form = new Form())
+            {
+                CursorManager cursorManager = new CursorManager(form);
+                int wait = cursorManager.SetCursor(Cursors.WaitCursor);
+                cursorManager.SetCursor(Cursors.Hand);
+
+                cursorManager.RestoreCursor(wait);
+                Assert.Equal(Cursors.Default, form.Cursor);
+                form.Cursor = Cursors.Cross;
+                cursorManager.RestoreCursor(wait);
+                Assert.Equal(Cursors.Cross, form.Cursor);
+            }
+        }
     }
 }

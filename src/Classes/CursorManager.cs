@@ -52,7 +52,7 @@ namespace P3Tools2.Classes
                     // the one that was current when that handle was issued, and any later pushes
                     // are thrown away with it.
                     cursor = _stack.Pop();
-                } while (_stack.Count > cursorHandle);
+                } while (_stack.Count >= cursorHandle);
 
                 _Form.Cursor = cursor;
             }
