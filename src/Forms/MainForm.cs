@@ -109,8 +109,11 @@ namespace P3Tools2.Forms
             {
                 _Manager.CloseDevice();
                 lblStatus.Text = "Stopped";
-                _CursorManager.RestoreCursor(_ReceiveCursor);
-                if (_Manager is BasicSyxRxManager)
+                if (_Manager is ProtocolRxManager)
+                {
+                    _CursorManager.RestoreCursor(_ReceiveCursor);
+                }
+                else if (_Manager is BasicSyxRxManager)
                 {
                     PktSeqFileUtils.SavePktSeqToFile(((BasicSyxRxManager)_Manager).RxMsgs, _CursorManager);
                 }
