@@ -35,7 +35,6 @@ namespace SourceGrid.Cells.Views
         }
 
         public Color BackColor { get { return _BackColor; } set { _BackColor = value; } }
-        public Color ForeColor { get { return _ForeColor; } set { _ForeColor = value; } }
         public System.Drawing.Font Font { get { return _Font; } set { _Font = value; } }
         public RectangleBorder Border { get { return _Border; } set { _Border = value; } }
         public DevAge.Drawing.ContentAlignment TextAlignment { get { return _TextAlignment; } set { _TextAlignment = value; } }

@@ -24,22 +24,19 @@ namespace SourceGrid
         public int Column { get { return _Column; } }
     }
 
+    /// <summary>
+    /// The grid that hands a cell's event to its controllers.
+    /// </summary>
     public class CellContext
     {
         private Grid _Grid;
-        private Position _Position;
-        private Cells.Cell _Cell;
 
-        public CellContext(Grid grid, Position position, Cells.Cell cell)
+        public CellContext(Grid grid)
         {
             _Grid = grid;
-            _Position = position;
-            _Cell = cell;
         }
 
         public Grid Grid { get { return _Grid; } }
-        public Position Position { get { return _Position; } }
-        public Cells.Cell Cell { get { return _Cell; } }
     }
 
     public class RowInfo
@@ -53,7 +50,7 @@ namespace SourceGrid
         }
 
         public int Index { get { return _Index; } }
-        public int Height { get { return _Height; } set { _Height = value; } }
+        public int Height { get { return _Height; } }
     }
 
     public class ColumnInfo
@@ -257,7 +254,7 @@ namespace SourceGrid
                 }
                 foreach (ControllerBase controller in cell.Controllers.ToList())
                 {
-                    controller.OnMouseDown(new CellContext(this, pos.Value, cell), e);
+                    controller.OnMouseDown(new CellContext(this), e);
                 }
             }
         }
