@@ -127,20 +127,26 @@ namespace P3Tools2.Tests
         [Fact]
         public void SysExSendSendsTheKeptPacketsOfASyxFile()
         {
-            ConfigUtils.ReadBasicConfig();
-            string path = Helpers.SetDeviceDump(new[] { PacketType.ConfigArrayPkt, PacketType.Bar, PacketType.PresetNamesPkt }.Select(type => new Pkt(type)));
+            string kept = Helpers.SetDeviceDump(new[] { PacketType.ConfigArrayPkt, PacketType.Bar, PacketType.PresetNamesPkt }.Select(type => new Pkt(type)));
+            string none = Helpers.SetDeviceDump(new[] { new Pkt(PacketType.Bar) });
             Helpers.NoDeviceDump();
-            BasicSyxTxManager manager = new BasicSyxTxManager(Helpers.StandIn);
-            manager.TxMsgs = PktSeqFileUtils.LoadSyxFile(path);
-            manager.TxInterval = 20;
-            TxCompleteStatus? status = null;
-            manager.TxComplete += delegate(object sender, TxCompleteEventArgs e) { status = e.Status; };
-            int before = DeviceStandIn.Received.Count;
+            using (MainForm form = new MainForm())
+            {
+                form.deviceSelectorCombo1.SetSelectedDevice(DeviceStandIn.Name);
+                int before = DeviceStandIn.Received.Count;
 
-            manager.OpenDevice();
+                Helpers.AnswerFileDialog(kept, "Open");
+                form.mnuSysExSend.PerformClick();
+                Assert.True(Helpers.PumpUntil(() => form.lblStatus.Text == "Complete"), form.lblStatus.Text);
+                Assert.Equal(new[] { PacketType.ConfigArrayPkt, PacketType.PresetNamesPkt }, DeviceStandIn.Received.Skip(before).Select(b => new Pkt(b).PacketType).ToArray());
 
-            Assert.True(Helpers.PumpUntil(() => status.HasValue));
-            Assert.Equal(new[] { PacketType.ConfigArrayPkt, PacketType.PresetNamesPkt }, DeviceStandIn.Received.Skip(before).Select(b => new Pkt(b).PacketType).ToArray());
+                // A file with no kept packet ends inside the start, and nothing is sent.
+                before = DeviceStandIn.Received.Count;
+                Helpers.AnswerFileDialog(none, "Open");
+                form.mnuSysExSend.PerformClick();
+                Assert.Equal("Complete", form.lblStatus.Text);
+                Assert.Equal(before, DeviceStandIn.Received.Count);
+            }
         }
 
         [Fact]

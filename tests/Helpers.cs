@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using MidiUtilities.Classes;
@@ -38,6 +39,31 @@ namespace P3Tools2.Tests
                 Thread.Sleep(2);
             }
             return condition();
+        }
+
+        /// <summary>
+        /// Answers the next file dialog with the path. Under Mono the dialog is an open form with a
+        /// file-name combo box and a button named for what it does.
+        /// </summary>
+        public static void AnswerFileDialog(string path, string button)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    Button ok = form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == button);
+                    ComboBox name = form.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                    if (ok != null && name != null)
+                    {
+                        timer.Dispose();
+                        name.Text = path;
+                        ok.PerformClick();
+                    }
+                }
+            };
+            timer.Start();
         }
 
         /// <summary>

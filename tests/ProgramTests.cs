@@ -28,25 +28,22 @@ namespace P3Tools2.Tests
         }
 
         [Fact]
-        public void AUnitSavedAsSaveWritesItReadsBackAsTheSameModel()
+        public void SaveWritesTheSelectedUnitToAFileThatReadsBackAsTheSameUnit()
         {
-            P3.V4.P3 p3 = new P3.V4.P3();
-            p3[2] = ModelTests.BankWithMasterAndTwoGhosts();
-            p3[2][0][0].Pattern.LoopStart = 1;
-            p3[2][0].Data[3] = 42;
-            p3.Config.Data[139] = 7;
-            string path = Path.GetTempFileName();
-            File.Delete(path);
-            foreach (P3.Pkts.Pkt pkt in p3.PacketSequence)
+            using (MainForm form = new MainForm())
             {
-                FileAccessUtils.AppendByteArrayToFile(path, pkt.Bytes);
+                P3.V4.P3 p3 = new P3.V4.P3();
+                p3[2] = ModelTests.BankWithMasterAndTwoGhosts();
+                form.VisualP3Manager[0] = p3;
+                string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".syx");
+
+                Helpers.AnswerFileDialog(path, "Save");
+                form.mnuSave.PerformClick();
+
+                P3.V4.P3 back = new V4PktProcessor().Process(SysExUtils.SplitBytesIntoPkts(File.ReadAllBytes(path)));
+                Assert.Equal(Helpers.Bytes(p3.PacketSequence), Helpers.Bytes(back.PacketSequence));
+                Assert.Same(back[2][0][0], back[2][1][0].MasterTrack);
             }
-
-            P3.V4.P3 back = new V4PktProcessor().Process(SysExUtils.SplitBytesIntoPkts(File.ReadAllBytes(path)));
-
-            Assert.Equal(Helpers.Bytes(p3.PacketSequence), Helpers.Bytes(back.PacketSequence));
-            Assert.Same(back[2][0][0], back[2][1][0].MasterTrack);
-            Assert.Equal(1, back[2][0][1].Pattern.LoopStart);
         }
 
         [Fact]

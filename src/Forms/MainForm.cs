@@ -35,7 +35,7 @@ namespace P3Tools2.Forms
         private ToolStripMenuItem mnuTransmitData;
         private ToolStripMenuItem mnuTransmitFirmware;
         internal ToolStripMenuItem mnuSysExReceive;
-        private ToolStripMenuItem mnuSysExSend;
+        internal ToolStripMenuItem mnuSysExSend;
         internal ToolStripMenuItem mnuFirmwareReceiveTest;
         internal ToolStripMenuItem mnuStop;
         private FlowLayoutPanel pnlTop;
@@ -98,8 +98,8 @@ namespace P3Tools2.Forms
         {
             StopManager();
             _Manager = manager;
+            lblStatus.Text = manager.Device == null ? "No device selected" : status;
             manager.OpenDevice();
-            lblStatus.Text = manager.IsRunning ? status : "No device selected";
             return manager.IsRunning;
         }
 

@@ -48,8 +48,6 @@ namespace Sanford.Multimedia.Midi
             StopRecording();
         }
 
-        internal SynchronizationContext Context { get { return _Context; } }
-
         /// <summary>
         /// Raises the message later, on the device's own context.
         /// </summary>

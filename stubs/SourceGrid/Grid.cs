@@ -105,9 +105,7 @@ namespace SourceGrid
             BackColor = SystemColors.AppWorkspace;
         }
 
-        public List<RowInfo> Rows { get { return _Rows; } }
         public List<ColumnInfo> Columns { get { return _Columns; } }
-        public int RowsCount { get { return _Rows.Count; } }
         public int ColumnsCount { get { return _Columns.Count; } }
         public int FixedRows { get { return _FixedRows; } set { _FixedRows = value; Invalidate(); } }
         public int FixedColumns { get { return _FixedColumns; } set { _FixedColumns = value; Invalidate(); } }
