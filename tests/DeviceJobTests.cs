@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using MidiUtilities.Classes;
 using P3.Pkts;
@@ -61,7 +63,8 @@ namespace P3Tools2.Tests
             dump.Add(config);
             dump.Add(bankFts);
             dump.Add(new Pkt(PacketType.PartsPlaylist));
-            for (int track = 0; track < 8; track++)
+            // Track 8's pattern packet is missing: it converts as a free track.
+            for (int track = 0; track < 7; track++)
             {
                 // Every track plays its pattern 0; only track 1's differs from a free pattern.
                 Pkt pattern = new Pkt(PacketType.Pattern);
@@ -82,6 +85,20 @@ namespace P3Tools2.Tests
                 Assert.Equal(1, bank.CountOfBars);
                 Assert.Equal(61, bank[0][0].Pattern[0].Data[19]);
             }
+
+            // The dump and the upgraded packets outlive the converter.
+            int count = dump.Count;
+            List<Pkt> upgraded = Upgrade(dump);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(count, dump.Count);
+            Assert.NotEmpty(upgraded);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static List<Pkt> Upgrade(List<Pkt> dump)
+        {
+            return new V3ToV4(dump).PacketSequence;
         }
 
         private class DataTxForm : frmDataTx

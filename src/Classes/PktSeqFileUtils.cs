@@ -25,28 +25,31 @@ namespace P3Tools2.Classes
                 if (result == DialogResult.OK)
                 {
                     int cursorId = cm.SetCursor(Cursors.WaitCursor);
-
-                    // Packets are appended one by one, so an existing file is removed first;
-                    // otherwise the new sequence would follow the old contents.
-                    if (File.Exists(dlg.FileName))
+                    try
                     {
-                        File.Delete(dlg.FileName);
+                        // Packets are appended one by one, so an existing file is removed first;
+                        // otherwise the new sequence would follow the old contents.
+                        if (File.Exists(dlg.FileName))
+                        {
+                            File.Delete(dlg.FileName);
+                        }
+
+                        // The chosen folder is remembered and written to config before the write, so
+                        // the next dialog opens there even if the write later fails.
+                        Singleton<BasicConfigInst>.Instance.BasicConfig.SyxFolder = Path.GetDirectoryName(dlg.FileName);
+                        ConfigUtils.WriteBasicConfig();
+
+                        foreach (P3.Pkts.Pkt pkt in pkts)
+                        {
+                            Byte[] msg = pkt.Bytes;
+                            FileAccessUtils.AppendByteArrayToFile(dlg.FileName, msg);
+                        }
                     }
-
-                    // The chosen folder is remembered and written to config before the write, so
-                    // the next dialog opens there even if the write later fails.
-                    Singleton<BasicConfigInst>.Instance.BasicConfig.SyxFolder = Path.GetDirectoryName(dlg.FileName);
-                    ConfigUtils.WriteBasicConfig();
-
-                    foreach (P3.Pkts.Pkt pkt in pkts)
+                    finally
                     {
-                        Byte[] msg = pkt.Bytes;
-                        FileAccessUtils.AppendByteArrayToFile(dlg.FileName, msg);
+                        // The wait cursor is restored even when the delete or a write throws.
+                        cm.RestoreCursor(cursorId);
                     }
-
-                    // The wait cursor is restored only on normal completion; an exception while
-                    // writing leaves it set.
-                    cm.RestoreCursor(cursorId);
                 }
             }
         }

@@ -80,10 +80,9 @@ namespace P3Tools2.Classes
 
         ~V3ToV4()
         {
-            _V3PacketSequence.Clear();
+            // The lists are the caller's too, so they are let go, not emptied.
             _V3PacketSequence = null;
 
-            _PacketSequence.Clear();
             _PacketSequence = null;
 
             _V3Config = null;
@@ -230,9 +229,10 @@ namespace P3Tools2.Classes
                                     // Add last 2 bits of the pattNum (remove the bank part, and replace with the pattern part)
                                     v3PatternNum = (((bank / NUM_OF_PHYSICAL_BANKS) << 2) & 12) | (v3PatternNum & 3);
                                 }
-                                // Find returns null when no matching pattern packet exists, and
-                                // the reads below would then throw.
+                                // Find returns null when no matching pattern packet exists; such
+                                // a bar holds no info, as a free one.
                                 Pkt v3Pattern = _V3PacketSequence.Find(delegate(Pkt p) { return p.PacketType == PacketType.Pattern && p.Bytes[8] == v3PbankTrack && p.Bytes[9] == v3PatternNum; });
+                                if (v3Pattern == null) continue;
                                 if ((v3Pattern.Data[128] >> 4) != 0) isfree = false;
                                 if ((v3Pattern.Data[128] & 0xf) != 15) isfree = false;
                                 if (v3Pattern.Data[133] != 0) isfree = false;
@@ -282,6 +282,7 @@ namespace P3Tools2.Classes
                                         v3PatternNum = (((bank / NUM_OF_PHYSICAL_BANKS) << 2) & 12) | (v3PatternNum & 3);
                                     }
                                     Pkt v3Pattern = _V3PacketSequence.Find(delegate(Pkt p) { return p.PacketType == PacketType.Pattern && p.Bytes[8] == v3PbankTrack && p.Bytes[9] == v3PatternNum; });
+                                    if (v3Pattern == null) continue;
                                     Bar bar4v4 = new Bar();
                                     // Example: 0x35 gives 0x80|3 = 0x83, and 0xB5 gives 0x03.
                                     bar4v4.Data[3] = (Byte)(((subpatternandtrack & 0x80) ^ 0x80) | ((subpatternandtrack >> 4) & 7));  // Move b4-6 to b0-2 and store inverted b7
