@@ -188,6 +188,8 @@ namespace P3Tools2.Tests
             Pkt second = new Pkt(PacketType.SD_DataFileDump);
             Helpers.SetDeviceDump(new[] { first, first, second });
             FwSyxRxManager manager = new FwSyxRxManager(Helpers.StandIn);
+            int rxed = 0;
+            manager.Rxed += delegate { rxed++; };
             int before = DeviceStandIn.Received.Count;
 
             manager.OpenDevice();
@@ -195,6 +197,7 @@ namespace P3Tools2.Tests
             manager.CloseDevice();
 
             Assert.Equal(Helpers.Bytes(new[] { first, second }), Helpers.Bytes(manager.RxMsgs));
+            Assert.Equal(2, rxed);
             Assert.All(DeviceStandIn.Received.Skip(before), b => Assert.Equal(PacketType.Ack90, new Pkt(b).PacketType));
         }
 
@@ -241,13 +244,28 @@ namespace P3Tools2.Tests
             manager.TxMsgs.Add(new Pkt(PacketType.Ack));
             TxCompleteStatus? status = null;
             manager.TxComplete += delegate(object sender, TxCompleteEventArgs e) { status = e.Status; };
-            int before = DeviceStandIn.Received.Count;
 
+            // Each transfer starts again with the first timeout and all the retries.
+            for (int transfer = 0; transfer < 3; transfer++)
+            {
+                status = null;
+                int before = DeviceStandIn.Received.Count;
+
+                manager.OpenDevice();
+                Helpers.PumpUntil(() => status.HasValue);
+
+                Assert.Equal(TxCompleteStatus.RetransExceeded, status);
+                Assert.Equal(5, DeviceStandIn.Received.Count - before);
+            }
+
+            // With the timeout disabled, a packet that arrives brings no resend.
+            Helpers.SetDeviceDump(new[] { new Pkt(PacketType.Bank) });
+            manager.TimeoutDisabled = true;
+            int sent = DeviceStandIn.Received.Count;
             manager.OpenDevice();
-            Helpers.PumpUntil(() => status.HasValue);
-
-            Assert.Equal(TxCompleteStatus.RetransExceeded, status);
-            Assert.Equal(5, DeviceStandIn.Received.Count - before);
+            Helpers.PumpUntil(() => false, 1000);
+            manager.CloseDevice();
+            Assert.Equal(sent + 1, DeviceStandIn.Received.Count);
         }
     }
 }

@@ -63,6 +63,7 @@ namespace P3Tools2.Protocols
                 if (!this.IsRetransmission)
                 {
                     _RxMsgs.Add(new Pkt(msg.GetBytes()));
+                    OnSysExRxed();
                     _ReRxCount = 0;
                 }
                 else

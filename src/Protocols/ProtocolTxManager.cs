@@ -154,6 +154,7 @@ namespace P3Tools2.Protocols
 
                 // The retry count is per packet, so each new packet gets a full set of retries.
                 _ReTxCount = 0;
+                _Tick.Interval = 250;
 
                 if (_WorkingTxMsgs.Count > 0)
                 {
@@ -193,8 +194,7 @@ namespace P3Tools2.Protocols
                 _ReTxCount++;
 
                 // Retries stop at the fifth attempt or once the timeout has grown past 600ms. The
-                // interval starts at 250ms and gains 50ms from the second retry on, and it is
-                // never reset here, so later packets keep the longer timeout.
+                // interval starts at 250ms for each packet and gains 50ms from the second retry on.
                 if (_ReTxCount < 5 && _Tick.Interval <= 600)
                 {
 
@@ -261,10 +261,13 @@ namespace P3Tools2.Protocols
                         break;
 
 
-                    // Any other reply is ignored and the timeout is restarted, so the current
-                    // packet can still be resent.
+                    // Any other reply is ignored and the timeout is restarted, unless disabled, so
+                    // the current packet can still be resent.
                     default:
-                        _Tick.Enabled = true;
+                        if (!_TimeoutDisabled)
+                        {
+                            _Tick.Enabled = true;
+                        }
                         break;
                 }
             }
