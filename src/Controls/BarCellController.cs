@@ -9,6 +9,8 @@ namespace P3Tools2.Controls
     internal class BarCellController : ControllerBase
     {
         private BarCell _BarCell;
+        // The menu of the last right-click on any bar cell; the next one disposes it.
+        private static ContextMenuStrip _Menu;
         
         public BarCellController(BarCell barCell)
         {
@@ -28,7 +30,12 @@ namespace P3Tools2.Controls
                 // The grid focus moves to the clicked cell before the menu opens, so the menu acts
                 // on the cell the user sees.
                 _BarCell.Grid.Selection.Focus(new Position(_BarCell.Row.Index, _BarCell.Column.Index), true);
-                BuildMenu().Show(sender.Grid, new System.Drawing.Point(e.X, e.Y));
+                if (_Menu != null)
+                {
+                    _Menu.Dispose();
+                }
+                _Menu = BuildMenu();
+                _Menu.Show(sender.Grid, new System.Drawing.Point(e.X, e.Y));
             }
         }
 
