@@ -56,10 +56,9 @@ namespace P3Tools2.Forms
             // Transmit
             bool bTX = true;
 
-            bool bP = true;
+            bool bStop = true;
 
-            // Despite its name, this flag enables the device list.
-            bool bAbort = true;
+            bool bDeviceList = true;
 
             // No Device
             if (deviceSelectorCombo1.GetSelectedDevice() == null)
@@ -71,15 +70,15 @@ namespace P3Tools2.Forms
             if (Manager.IsRunning)
             {
                 bTX = false;
-                bAbort = false;
+                bDeviceList = false;
             }
             else
             {
-                bP = false;
+                bStop = false;
             }
-            btnStop.Enabled = bP;
+            btnStop.Enabled = bStop;
             btnStart.Enabled = bTX;
-            deviceSelectorCombo1.Enabled = bAbort;
+            deviceSelectorCombo1.Enabled = bDeviceList;
         }
 
         private void ActionFormLoad()
