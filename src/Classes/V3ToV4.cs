@@ -156,8 +156,6 @@ namespace P3Tools2.Classes
                     11 
                 };
                 #endregion
-                Int32 countU = 0;
-                Int32 countL = 0;
 
                 #region "Bank, Config"
                 // The bank-mode byte is used directly as the number of logical banks to build;
@@ -173,47 +171,47 @@ namespace P3Tools2.Classes
                     bankv4.Data[1] = _V3BankFTS.Data[bank]; // Tempo
                     bankv4.Data[2] = 0;
                     bankv4.Data[3] = _V3BankFTS.Data[MAX_NUM_OF_LOGICAL_BANKS + bank]; // Bank Status
-                    for (Int32 playlist = 0; playlist < 8; playlist++)
+                    for (Int32 playlist = 0; playlist < NUM_OF_PARTANDPLAYLISTSPERBANK; playlist++)
                     {
-                        bankv4.Data[13 + playlist * 2] = (Byte)_V3BankFTS.Data[24 + playlist];  // Playlist Length
-                        bankv4.Data[14 + playlist * 2] = (Byte)_V3BankFTS.Data[33 + playlist];  // Playlist Scale
+                        bankv4.Data[13 + playlist * 2] = _V3BankFTS.Data[24 + playlist];  // Playlist Length
+                        bankv4.Data[14 + playlist * 2] = _V3BankFTS.Data[33 + playlist];  // Playlist Scale
                     }
                     for (Int32 partPgmMidiChnl = 0; partPgmMidiChnl < 8; partPgmMidiChnl++)
                     {
                         // Each bank owns a run of 8 channel bytes; bank 2 reads config bytes 23 to
                         // 30.
-                        bankv4.Data[4 + partPgmMidiChnl] = (Byte)_V3Config.Data[DLOSCFG_TRACK_MIDI_CHANNELS + bank * 8 + partPgmMidiChnl];
+                        bankv4.Data[4 + partPgmMidiChnl] = _V3Config.Data[DLOSCFG_TRACK_MIDI_CHANNELS + bank * 8 + partPgmMidiChnl];
                     }
-                    bankv4.Data[12] = (Byte)_V3Config.Data[DLOSCFG_PGM_MIDI_CHANNELS + bank];  // Program Num transmit
+                    bankv4.Data[12] = _V3Config.Data[DLOSCFG_PGM_MIDI_CHANNELS + bank];  // Program Num transmit
 
                     // Selecting the parts/playlist packets that match the bank
-                    List<Pkt> patterns = _V3PacketSequence.FindAll(delegate(Pkt p) { return p.PacketType == PacketType.PartsPlaylist && p.Bytes[8] >> 3 == bank; });
+                    List<Pkt> partsPlaylists = _V3PacketSequence.FindAll(delegate(Pkt p) { return p.PacketType == PacketType.PartsPlaylist && p.Bytes[8] >> 3 == bank; });
                     // Counts matched packets in their sequence order, so a bank's parts follow the
                     // order the packets were received.
-                    Int32 patt = 0;
-                    foreach (Pkt pkt in patterns)
+                    Int32 part = 0;
+                    foreach (Pkt pkt in partsPlaylists)
                     {
-                        bankv4[patt].Data[0] = pkt.Data[2];
-                        bankv4[patt].Data[1] = pkt.Data[0];
-                        bankv4[patt].Data[3] = pkt.Data[1];
-                        bankv4[patt].Data[4] = pkt.Data[141];
-                        bankv4[patt].Data[5] = pkt.Data[4];
-                        bankv4[patt].Data[6] = pkt.Data[3];
-                        Byte foundfreepattern = 0;
-                        for (Int32 track = 0; track < 8; track++)
+                        bankv4[part].Data[0] = pkt.Data[2];
+                        bankv4[part].Data[1] = pkt.Data[0];
+                        bankv4[part].Data[3] = pkt.Data[1];
+                        bankv4[part].Data[4] = pkt.Data[141];
+                        bankv4[part].Data[5] = pkt.Data[4];
+                        bankv4[part].Data[6] = pkt.Data[3];
+                        Byte lastBar = 0;
+                        for (Int32 track = 0; track < NUM_OF_PHYSICAL_TRACKS; track++)
                         {
                             // number of the last bar on the track
-                            foundfreepattern = (Byte)(pkt.Data[5 + track * 17] & 7);
+                            lastBar = (Byte)(pkt.Data[5 + track * 17] & 7);
 
                             // test for converted pattern with a bar with no info i.e. "free pattern"
                             Boolean isfree = true;
                             // A track counts as free only when every bar it refers to holds the
                             // default pattern; one non-default bar keeps the whole track.
-                            for (Int32 i = 0; i <= foundfreepattern; i++)
+                            for (Int32 i = 0; i <= lastBar; i++)
                             {
                                 // Older patterns are stored per physical bank, so logical bank 4
                                 // maps to physical bank 1 and track t to key 8+t.
-                                Int32 v3PbankTrack = ((bank % 3) << 3) + track;
+                                Int32 v3PbankTrack = ((bank % NUM_OF_PHYSICAL_BANKS) << 3) + track;
                                 Int32 v3PatternNum = pkt.Data[6 + track * 17 + i * 2] & 15;
                                 // With 6 logical banks the upper bank half selects bit 3; e.g.
                                 // bank 4 and stored number 13 give 8|5 = 13.
@@ -261,7 +259,7 @@ namespace P3Tools2.Classes
                             // the new layout.
                             if (!isfree)
                             {
-                                for (Int32 i = 0; i <= foundfreepattern; i++)
+                                for (Int32 i = 0; i <= lastBar; i++)
                                 {
                                     Byte subpatternandtrack = pkt.Data[6 + track * 17 + i * 2];
                                     Byte rateandmaxnum = pkt.Data[7 + track * 17 + i * 2];
@@ -269,8 +267,8 @@ namespace P3Tools2.Classes
                                     // This pattern lookup must stay the same as the one used in
                                     // the free-pattern test above, or the bars kept would differ
                                     // from the bars tested.
-                                    Int32 v3PbankTrack = ((bank % 3) << 3) + track;
-                                    Int32 v3PatternNum = (Int32)(subpatternandtrack & 0xf);
+                                    Int32 v3PbankTrack = ((bank % NUM_OF_PHYSICAL_BANKS) << 3) + track;
+                                    Int32 v3PatternNum = subpatternandtrack & 0xf;
                                     if (bankCount == NUM_OF_PHYSICAL_BANKS * 2)
                                     {
                                         // Add last 3 bits of the pattNum (remove the bank part, and replace with the pattern part)
@@ -283,15 +281,15 @@ namespace P3Tools2.Classes
                                     }
                                     Pkt v3Pattern = _V3PacketSequence.Find(delegate(Pkt p) { return p.PacketType == PacketType.Pattern && p.Bytes[8] == v3PbankTrack && p.Bytes[9] == v3PatternNum; });
                                     if (v3Pattern == null) continue;
-                                    Bar bar4v4 = new Bar();
+                                    Bar barv4 = new Bar();
                                     // Example: 0x35 gives 0x80|3 = 0x83, and 0xB5 gives 0x03.
-                                    bar4v4.Data[3] = (Byte)(((subpatternandtrack & 0x80) ^ 0x80) | ((subpatternandtrack >> 4) & 7));  // Move b4-6 to b0-2 and store inverted b7
-                                    bar4v4.Data[4] = rateandmaxnum;
+                                    barv4.Data[3] = (Byte)(((subpatternandtrack & 0x80) ^ 0x80) | ((subpatternandtrack >> 4) & 7));  // Move b4-6 to b0-2 and store inverted b7
+                                    barv4.Data[4] = rateandmaxnum;
                                     // High nibble of byte 128 is the older loop code, remapped
                                     // through the table; the low nibble is copied unchanged below.
-                                    bar4v4.Data[5] = (Byte)PARTN_DLO_LOOPS_PER_PART_MAPPER[v3Pattern.Data[128] >> 4];
-                                    bar4v4.Data[6] = (Byte)(v3Pattern.Data[128] & 0xf);
-                                    bar4v4.Data[7] = v3Pattern.Data[133];
+                                    barv4.Data[5] = (Byte)PARTN_DLO_LOOPS_PER_PART_MAPPER[v3Pattern.Data[128] >> 4];
+                                    barv4.Data[6] = (Byte)(v3Pattern.Data[128] & 0xf);
+                                    barv4.Data[7] = v3Pattern.Data[133];
                                     for (Int32 note = 0; note < 128; note++)
                                     {
                                         // Bytes 32 to 47 keep only their low nibble, the same
@@ -299,28 +297,27 @@ namespace P3Tools2.Classes
                                         // rate 6.
                                         if (note > 31 && note < 48)
                                         {
-                                            bar4v4.Data[19 + note] = (Byte)(v3Pattern.Data[note] & 0xf);
+                                            barv4.Data[19 + note] = (Byte)(v3Pattern.Data[note] & 0xf);
                                         }
                                         else
                                         {
-                                            bar4v4.Data[19 + note] = v3Pattern.Data[note];
+                                            barv4.Data[19 + note] = v3Pattern.Data[note];
                                         }
                                     }
                                     for (Int32 j = 0; j < 4; j++)
                                     {
-                                        bar4v4.Data[11 + j] = v3Pattern.Data[129 + j];
+                                        barv4.Data[11 + j] = v3Pattern.Data[129 + j];
                                     }
                                     for (Int32 j = 0; j < 4; j++)
                                     {
-                                        bar4v4.Data[15 + j] = v3Pattern.Data[134 + j];
+                                        barv4.Data[15 + j] = v3Pattern.Data[134 + j];
                                     }
                                     // Patterns are indexed part-major: part 2, track 5 is slot 21.
-                                    bankv4.Patterns[patt * 8 + track].Add(bar4v4);
-                                    if (bank % 2 == 1) countU++; else countL++;
+                                    bankv4.Patterns[part * NUM_OF_PHYSICAL_TRACKS + track].Add(barv4);
                                 }
                             }
                         }
-                        patt++;
+                        part++;
                     }
                     foreach (Pkt pkt in bankv4.PacketSequence)
                     {
