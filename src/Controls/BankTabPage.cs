@@ -80,8 +80,8 @@ namespace P3Tools2.Controls
             // Redim keeps existing cells. The type checks below reuse them and replace only cells
             // of the wrong type.
             _Grid.Redim(TotalRows(), TotalColumns());
-            _Grid.FixedColumns = 1;
-            _Grid.FixedRows = 1;
+            _Grid.FixedColumns = ColHeaderCount;
+            _Grid.FixedRows = RowHeaderCount;
 
             int row = 0;
             int col = 0;
@@ -121,7 +121,7 @@ namespace P3Tools2.Controls
             //----------------------------------------------------
             // subsequent TrackOfPart rows...
             //----------------------------------------------------
-            for (int section = 0; section < MaxPartsPerBank; section++)
+            for (int part = 0; part < MaxPartsPerBank; part++)
             {
                 for (int trackOfPart = 0; trackOfPart < MaxTracksPerPart; trackOfPart++)
                 {
@@ -135,7 +135,7 @@ namespace P3Tools2.Controls
                         {
                             if (!(_Grid[row, col] is TrackHdrCell))
                             {
-                                _Grid[row, col] = new TrackHdrCell(this, section, trackOfPart);
+                                _Grid[row, col] = new TrackHdrCell(this, part, trackOfPart);
                             }
                             else
                             {
@@ -147,7 +147,7 @@ namespace P3Tools2.Controls
                             if (!(_Grid[row, col] is BarCell))
                             {
                                 // The bar index is col - 1, matching the bar header above it.
-                                _Grid[row, col] = new BarCell(this, section, trackOfPart, col - 1);
+                                _Grid[row, col] = new BarCell(this, part, trackOfPart, col - 1);
                             }
 
                             // it's cheaper to call this method again, if possible, than allocate another cell

@@ -108,9 +108,9 @@ namespace P3Tools2.Controls
 
                     case Operation.CopyPart:
                         menu.Items.Add(new ToolStripSeparator());
-                        var pasteSection = new ToolStripMenuItem("Paste Part - not yet");
-                        pasteSection.Click += pastePartItem_Click;
-                        menu.Items.Add(pasteSection);
+                        var pastePart = new ToolStripMenuItem("Paste Part - not yet");
+                        pastePart.Click += pastePartItem_Click;
+                        menu.Items.Add(pastePart);
                         break;
     
                     case Operation.CopyBank:

@@ -41,13 +41,13 @@ namespace P3Tools2.Controls
 
         public void RenderCell()
         {
-            string ss = Value.ToString();
-            string ssnew = GetCellValue();
+            string oldValue = Value.ToString();
+            string newValue = GetCellValue();
             // Only a changed label triggers a repaint, so calling this for every header after each
             // edit stays cheap.
-            if (ss != ssnew)
+            if (oldValue != newValue)
             {
-                Value = ssnew;
+                Value = newValue;
                 Grid.InvalidateCell(this);
             }
         }

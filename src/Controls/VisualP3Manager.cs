@@ -71,22 +71,22 @@ namespace P3Tools2.Controls
         if (_SelectedIndex != value)
         {
           _SelectedIndex = value;
-          for (int ab = 0; ab < _Buttons.Count; ab++)
+          for (int idx = 0; idx < _Buttons.Count; idx++)
           {
-            if (ab == value)
+            if (idx == value)
             {
-              _Buttons[ab].Font = boldButtonFont;
-              _Buttons[ab].BackColor = Color.PaleTurquoise;
-              _Tabs[ab].Visible = true;
+              _Buttons[idx].Font = boldButtonFont;
+              _Buttons[idx].BackColor = Color.PaleTurquoise;
+              _Tabs[idx].Visible = true;
               // Bank status is only refreshed for the selected unit; an index with no button shows
               // every tab hidden.
               RefreshAllBankStatus();
             }
             else
             {
-              _Buttons[ab].Font = buttonFont;
-              _Buttons[ab].BackColor = SystemColors.Control;
-              _Tabs[ab].Visible = false;
+              _Buttons[idx].Font = buttonFont;
+              _Buttons[idx].BackColor = SystemColors.Control;
+              _Tabs[idx].Visible = false;
             }
           }
         }
