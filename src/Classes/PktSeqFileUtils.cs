@@ -41,8 +41,7 @@ namespace P3Tools2.Classes
 
                         foreach (P3.Pkts.Pkt pkt in pkts)
                         {
-                            Byte[] msg = pkt.Bytes;
-                            FileAccessUtils.AppendByteArrayToFile(dlg.FileName, msg);
+                            FileAccessUtils.AppendByteArrayToFile(dlg.FileName, pkt.Bytes);
                         }
                     }
                     finally
